@@ -3,7 +3,6 @@ using AM.Services.Synchronization.Models;
 using AutomationMachine.Data.Api;
 using AutomationMachine.Data.BusinessObjects.Exceptions;
 using AutomationMachine.Data.BusinessObjects.Utilities;
-using AutomationMachine.Data.XmlPersistor.Validate;
 using Newtonsoft.Json;
 using System.Net.Http;
 using System.Text;

@@ -5,12 +5,9 @@ using AutomationMachine.Data.BusinessObjects.Dependencies;
 using AutomationMachine.Data.BusinessObjects.Utilities;
 using AutomationMachine.Data.Domain.Models.Environment;
 using AutomationMachine.Data.Domain.Persistence;
-using AutomationMachine.Data.Domain.Persistence.Members;
 using AutomationMachine.Data.Types;
-using AutomationMachine.Data.Types.Members;
 using AutomationMachine.Data.XmlPersistor;
 using AutomationMachine.Data.XmlPersistor.Dtap;
-using AutomationMachine.Data.XmlPersistor.Validate;
 
 namespace AM.Services.Synchronization.Service
 {
