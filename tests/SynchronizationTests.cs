@@ -57,7 +57,7 @@ public class SynchronizationTests : IDisposable
 	[Fact]
 	public async Task SendUpdate_ThrowsOnAnErrorReplyAndWhenNoPortalListens()
 	{
-		foreach (var message in new[] { "refused" })
+		foreach (var message in new[] { "refused", "" })
 		{
 			using var portal = new DataPortalServer(_ => throw new Exception(message));
 			var error = await Assert.ThrowsAsync<CommunicationException>(() => new AmSynchronizationServiceClient().SendUpdate(new()));

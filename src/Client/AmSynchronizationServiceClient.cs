@@ -38,9 +38,7 @@ namespace AM.Services.Synchronization.Client
 		private static async Task VerifyResponse(HttpResponseMessage response, string? responseData = null)
 		{
 			var content = string.IsNullOrEmpty(responseData) ? await response.Content.ReadAsStringAsync() : responseData;
-			// An error status with an empty body raises nothing, so the call returns as if it had
-			// succeeded.
-			if (!response.IsSuccessStatusCode && !string.IsNullOrEmpty(content))
+			if (!response.IsSuccessStatusCode)
 			{
 				throw new CommunicationException($"Synchronization message was not sent successfully. \nAdditional information: {content}");
 			}
