@@ -38,10 +38,11 @@ public class SynchronizationTests : IDisposable
 		((DtapXmlRepository)ApplicationContext.Current.GetContext<IAmDtapRepository>()).GetAllEnvironments().Select(e => e.Name).Order().ToList();
 
 	[Fact]
-	public async Task SendUpdate_PostsTheBatchToThePortal()
+	public async Task SendUpdate_PostsTheBatchThroughThePortalToTheService()
 	{
 		List<Update>? received = null;
-		using (new DataPortalServer(body => received = JsonConvert.DeserializeObject<List<Update>>(body, AmJsonSerializerSettings.GetSerializerSettings())))
+		service.UpdateReceived += (_, e) => received = e.Updates;
+		using (new DataPortalServer(body => service.ReceiveUpdate(JsonConvert.DeserializeObject<List<Update>>(body, AmJsonSerializerSettings.GetSerializerSettings())!)))
 		{
 			await new AmSynchronizationServiceClient().SendUpdate(new()
 			{
